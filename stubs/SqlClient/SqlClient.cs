@@ -80,7 +80,7 @@ namespace System.Data.SqlClient
                 {
                     insert.Parameters.Clear();
                     foreach (KeyValuePair<int, int> mapping in this.ColumnMappings)
-                        insert.Parameters.AddWithValue("$p" + mapping.Key, row[mapping.Key] ?? DBNull.Value);
+                        insert.Parameters.AddWithValue("$p" + mapping.Key, row[mapping.Key]);
                     insert.ExecuteNonQuery();
                 }
                 transaction.Commit();
