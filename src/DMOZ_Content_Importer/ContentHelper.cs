@@ -21,8 +21,8 @@ namespace DMOZ_Content_Importer
         {
             this.Topics = new List<Topic>();
             this.ExternalPages = new List<ExternalPage>();
-            this.batch = Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SQLBatch"]);
-            this.connString = System.Configuration.ConfigurationManager.ConnectionStrings["dmozConnectionString"].ConnectionString;
+            this.batch = Convert.ToInt32(ConfigurationManager.AppSettings["SQLBatch"]);
+            this.connString = ConfigurationManager.ConnectionStrings["dmozConnectionString"].ConnectionString;
             TopicsFlushed = 0;
             ExternalPagesFlushed = 0;
         }
@@ -67,7 +67,7 @@ namespace DMOZ_Content_Importer
                 }
             }
             TopicsFlushed += this.Topics.Count;
-            System.Console.WriteLine("Topics so far: " + TopicsFlushed);
+            Console.WriteLine("Topics so far: " + TopicsFlushed);
             this.Topics = new List<Topic>();
         }
 
@@ -131,7 +131,7 @@ namespace DMOZ_Content_Importer
                 }
             }
             ExternalPagesFlushed += this.ExternalPages.Count;
-            System.Console.WriteLine("ExternalPages so far: " + ExternalPagesFlushed);
+            Console.WriteLine("ExternalPages so far: " + ExternalPagesFlushed);
             this.ExternalPages = new List<ExternalPage>();
         }
 

@@ -30,7 +30,7 @@ namespace DMOZ_Content_Importer
 
                             string topicId = reader.Value;
                             reader.Read(); //move to <catid> node
-                            if (String.Compare(reader.Name, "catid", true, System.Globalization.CultureInfo.InvariantCulture) != 0)
+                            if (String.Compare(reader.Name, "catid", true, CultureInfo.InvariantCulture) != 0)
                                 throw new XmlException(string.Format(CultureInfo.InvariantCulture, "there should be a <catid> element, I found a <{0}> !", reader.Name));
                             reader.Read();//move to the value node
                             catid = Convert.ToInt32(reader.Value);
